@@ -635,7 +635,7 @@ namespace QuaviNo
         {
             double eCount = Convert.ToDouble(valCount);
             if (eCount == 0) eCount++;
-            eCount = Math.Log10(eCount);
+            eCount = Math.Log10(Math.Abs(eCount));
             eCount = eCount * 10;
 
             return Convert.ToInt32(eCount);

@@ -518,9 +518,7 @@ Result of formula is in mA, /1000 convert to A
             FileStream fs;
             StreamWriter sw;
 
-            // The existence check uses ".lgdat" while the streams open ".lgDat". This matches only
-            // on a case-insensitive file system such as Windows.
-            string fileName = "DataLog/logCurrentData.lgdat";
+            string fileName = "DataLog/logCurrentData.lgDat";
             if (!File.Exists(fileName))
             {
                 // On the first call only the header is written, so the packet passed in that call
@@ -566,7 +564,7 @@ Result of formula is in mA, /1000 convert to A
             FileStream fs;
             StreamWriter sw;
 
-            string fileName = "DataLog/logTemperatureData.lgdat";
+            string fileName = "DataLog/logTemperatureData.lgDat";
             if (!File.Exists(fileName))
             {
                 fs = new FileStream("DataLog/logTemperatureData.lgDat", FileMode.Create, FileAccess.Write);
@@ -668,7 +666,7 @@ Result of formula is in mA, /1000 convert to A
             FileStream fs;
             StreamWriter sw;
 
-            string fileName = "DataLog/logVoltData.lgdat";
+            string fileName = "DataLog/logVoltData.lgDat";
             if (!File.Exists(fileName))
             {
                 fs = new FileStream("DataLog/logVoltData.lgDat", FileMode.Create, FileAccess.Write);
