@@ -82,23 +82,24 @@ namespace QuaviNo.Tests
         }
 
         /// <summary>
-        /// Opens the TNC port on a new pty from the form, as a user does.
+        /// Opens the TNC port (or the OUT port) on a new pty from the form, as a user does.
         /// </summary>
         public Pty OpenTnc()
         {
-            Pty tnc = NewPty("ttyTNC");
-            Form.portName.Text = tnc.ProgramEnd;
-            Form.openButton.PerformClick();
-            Assert.True(Manager.ComPortObject.IsOpen);
-            return tnc;
+            return Open("ttyTNC", Form.portName, Form.openButton, Manager.ComPortObject);
         }
 
         public Pty OpenOut()
         {
-            Pty pty = NewPty("ttyOUT");
-            Form.portNameOUT.Text = pty.ProgramEnd;
-            Form.openOUTButton.PerformClick();
-            Assert.True(Manager.ComPortOUTObject.IsOpen);
+            return Open("ttyOUT", Form.portNameOUT, Form.openOUTButton, Manager.ComPortOUTObject);
+        }
+
+        private Pty Open(string name, ComboBox portName, Button open, SerialPort port)
+        {
+            Pty pty = NewPty(name);
+            portName.Text = pty.ProgramEnd;
+            open.PerformClick();
+            Assert.True(port.IsOpen);
             return pty;
         }
 
