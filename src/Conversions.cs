@@ -521,8 +521,6 @@ Result of formula is in mA, /1000 convert to A
             string fileName = "DataLog/logCurrentData.lgDat";
             if (!File.Exists(fileName))
             {
-                // On the first call only the header is written, so the packet passed in that call
-                // is never logged.
                 fs = new FileStream("DataLog/logCurrentData.lgDat", FileMode.Create, FileAccess.Write);
                 sw = new StreamWriter(fs);
 
@@ -532,8 +530,9 @@ Result of formula is in mA, /1000 convert to A
                 sw.Write("##;##\n");
                 sw.Write("@LiveGraph Current(I) Data File from Beacon.\n");
                 sw.Write("BattACurrent;BattBCurrent;3.3 Volt Rail Current;5 Volt Rail Current;InstCurrentBattA;InstCurrentBattB;Solar Array 1 Current;Solar Array 2 Current;Solar Array 3 Current;Solar Array 4 Current;Solar Array 5 Current;Solar Array 6 Current\n");
+                sw.Close();
             }
-            else
+            // Every call appends the packet's row.
             {
                 fs = new FileStream("DataLog/logCurrentData.lgDat", FileMode.Append, FileAccess.Write);
                 sw = new StreamWriter(fs);
@@ -552,8 +551,8 @@ Result of formula is in mA, /1000 convert to A
                         + SolarArrayCurrentHexToDec(packet.PAdcChan04) + ";" //Solar Array X-
                         + SolarArrayCurrentHexToDec(packet.PAdcChan05) + "\n");//Solar Array Z-
             }
-           // The stream is closed on every call, including the header-only path. If a write
-           // throws, the close is skipped and the file stays open.
+           // The stream is closed on every call. If a write throws, the close is skipped and the
+           // file stays open.
            sw.Close();
         }
         /// <summary>
@@ -573,22 +572,23 @@ Result of formula is in mA, /1000 convert to A
                 sw.Write("##;##\n");
                 sw.Write("@LiveGraph Temperature Data File from Beacon.\n");
                 sw.Write("BattATemp;BattBTemp;AmpTemp;McuTemp;5VoltRailTEmp;33VoltRailTemp\n");
+                sw.Close();
             }
-            else
+            // Every call appends the packet's row.
             {
                 fs = new FileStream("DataLog/logTemperatureData.lgDat", FileMode.Append, FileAccess.Write);
                 sw = new StreamWriter(fs);
 
                 //write all data
-                if (RailTempToDec(packet.PAdcChan10).CompareTo("-200") == 1 &&
-                    RailTempToDec(packet.PAdcChan11).CompareTo("-200") == 1 &&
-                    AD590TempToDec(packet.AmpTemp).CompareTo("-200") == 1 &&
-                    BattTempToDec(packet.battA_TEMP).CompareTo("-200") == 1 &&
-                    BattTempToDec(packet.battB_TEMP).CompareTo("-200") == 1 &&
-                    AD590TempToDec(packet.McuTemp).CompareTo("-200") == 1)
+                if (double.Parse(RailTempToDec(packet.PAdcChan10)) > -200 &&
+                    double.Parse(RailTempToDec(packet.PAdcChan11)) > -200 &&
+                    double.Parse(AD590TempToDec(packet.AmpTemp)) > -200 &&
+                    double.Parse(BattTempToDec(packet.battA_TEMP)) > -200 &&
+                    double.Parse(BattTempToDec(packet.battB_TEMP)) > -200 &&
+                    double.Parse(AD590TempToDec(packet.McuTemp)) > -200)
                 {
-                    // When the guard passes, a full row is written here, and the per-field row
-                    // below is then appended as well, so one packet can produce two rows.
+                    // When the guard passes, the full row is written here; otherwise the
+                    // per-field row below.
                     sw.Write(BattTempToDec(packet.battA_TEMP) + ";"
                         + BattTempToDec(packet.battB_TEMP) + ";"
                         + AD590TempToDec(packet.AmpTemp) + ";"
@@ -597,59 +597,62 @@ Result of formula is in mA, /1000 convert to A
                         + RailTempToDec(packet.PAdcChan11) + "\n");
                 }
 
-                if (BattTempToDec(packet.battA_TEMP).CompareTo("-200") == -1)
-                {
-                    // A field that counts as below -200 is replaced by the previous packet's
-                    // value. That value is an empty string until a prior row exists.
-                    sw.Write(previousValueBattA.ToString() + ";");
-                }
                 else
                 {
-                    sw.Write(BattTempToDec(packet.battA_TEMP) + ";");
-                }
-                if (BattTempToDec(packet.battB_TEMP).CompareTo("-200") == -1)
-                {
-                    sw.Write(previousValueBattB.ToString() + ";");
-                }
-                else
-                {
-                    sw.Write(BattTempToDec(packet.battB_TEMP) + ";");
-                }
-                if (AD590TempToDec(packet.AmpTemp).CompareTo("-200") == -1)
-                {
-                    sw.Write(previousValueAmp.ToString() + ";");
-                }
-                else
-                {
-                    sw.Write(AD590TempToDec(packet.AmpTemp) + ";");
-                }
-                if (AD590TempToDec(packet.McuTemp).CompareTo("-200") == -1)
-                {
-                    sw.Write(previousValueMcu.ToString() + ";");
-                }
-                else
-                {
-                    sw.Write(AD590TempToDec(packet.McuTemp) + ";");
-                }
-                if (RailTempToDec(packet.PAdcChan10).CompareTo("-200") == -1)
-                {
-                    sw.Write(previousValue33.ToString() + ";");//33temp
-                }
-                else
-                {
-                    sw.Write(RailTempToDec(packet.PAdcChan10) + ";");//33temp
-                }
-                if (RailTempToDec(packet.PAdcChan11).CompareTo("-200") == -1)
-                {
-                    sw.Write(previousValue5.ToString() + "\n");//5temp
-                }
-                else
-                {
-                    sw.Write(RailTempToDec(packet.PAdcChan11) + "\n");//5temp
+                    if (double.Parse(BattTempToDec(packet.battA_TEMP)) < -200)
+                    {
+                        // A field that counts as below -200 is replaced by the previous packet's
+                        // value. That value is an empty string until a prior row exists.
+                        sw.Write(previousValueBattA.ToString() + ";");
+                    }
+                    else
+                    {
+                        sw.Write(BattTempToDec(packet.battA_TEMP) + ";");
+                    }
+                    if (double.Parse(BattTempToDec(packet.battB_TEMP)) < -200)
+                    {
+                        sw.Write(previousValueBattB.ToString() + ";");
+                    }
+                    else
+                    {
+                        sw.Write(BattTempToDec(packet.battB_TEMP) + ";");
+                    }
+                    if (double.Parse(AD590TempToDec(packet.AmpTemp)) < -200)
+                    {
+                        sw.Write(previousValueAmp.ToString() + ";");
+                    }
+                    else
+                    {
+                        sw.Write(AD590TempToDec(packet.AmpTemp) + ";");
+                    }
+                    if (double.Parse(AD590TempToDec(packet.McuTemp)) < -200)
+                    {
+                        sw.Write(previousValueMcu.ToString() + ";");
+                    }
+                    else
+                    {
+                        sw.Write(AD590TempToDec(packet.McuTemp) + ";");
+                    }
+                    if (double.Parse(RailTempToDec(packet.PAdcChan10)) < -200)
+                    {
+                        sw.Write(previousValue33.ToString() + ";");//33temp
+                    }
+                    else
+                    {
+                        sw.Write(RailTempToDec(packet.PAdcChan10) + ";");//33temp
+                    }
+                    if (double.Parse(RailTempToDec(packet.PAdcChan11)) < -200)
+                    {
+                        sw.Write(previousValue5.ToString() + "\n");//5temp
+                    }
+                    else
+                    {
+                        sw.Write(RailTempToDec(packet.PAdcChan11) + "\n");//5temp
+                    }
                 }
             }
-            // The previous values are updated even on the header-only call, so the first logged
-            // row can fall back to the values from that call.
+            // The previous values are updated on every call, so the next row can fall back to
+            // this packet's values.
             previousValueBattA = BattTempToDec(packet.battA_TEMP);
             previousValueBattB = BattTempToDec(packet.battB_TEMP);
             previousValueAmp = AD590TempToDec(packet.AmpTemp);
@@ -675,8 +678,9 @@ Result of formula is in mA, /1000 convert to A
                 sw.Write("##;##\n");
                 sw.Write("@LiveGraph Voltage Data File from Beacon.\n");
                 sw.Write("3.3 rail Voltage;5.0 rail Votage;Battery A Voltage;Battery B Voltage\n");
+                sw.Close();
             }
-            else
+            // Every call appends the packet's row.
             {
                 fs = new FileStream("DataLog/logVoltData.lgDat", FileMode.Append, FileAccess.Write);
                 sw = new StreamWriter(fs);
