@@ -3,6 +3,7 @@ using System.Collections;
 using System.Net.Sockets;
 using System.IO;
 using System.IO.Ports;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Drawing;
 using System.ComponentModel;
@@ -131,7 +132,7 @@ namespace QuaviNo
         private ELP.Link serverLink;
         private ELP.Link accessibleLink;
         private BackgroundWorker accessKeepAlive = new BackgroundWorker();
-        private short accessPortNum;
+        private ushort accessPortNum;
 
         private TNCKissFormater Kiss = new TNCKissFormater();
         private Conversions Conv = new Conversions();
@@ -226,14 +227,14 @@ namespace QuaviNo
             Ini.IniFile config = new Ini.IniFile(iniFile);
             string na = config.IniReadValue("Network Access", "port");
             if (na.CompareTo("") != 0)
-                accessPortNum = Convert.ToInt16(na);
+                accessPortNum = Convert.ToUInt16(na);
             else
                 accessPortNum = 0;
 
             string nl = config.IniReadValue("Network Log", "port");
             if (nl.CompareTo("") != 0)
             {
-                Int16 port = Convert.ToInt16(nl);
+                UInt16 port = Convert.ToUInt16(nl);
                 try
                 {
                     serverLink = new ELP.Link(new ELP.TCPServer(port));
@@ -265,6 +266,8 @@ namespace QuaviNo
                         break;
                     System.Threading.Thread.Sleep(100);
                 }
+                accessibleLink.RawPacketEvent -= new ELP.RawPacketHandler(RawPacketEventHandler);
+                s1.Close();
             }
         }
 
@@ -568,9 +571,9 @@ namespace QuaviNo
                 mf.TRHTempMVLevelText.Text = Convert.ToString(ep.PAdcChan09);
                 mf.SPARE1LevelGraph.Value = progressBarCalc(Convert.ToString(ep.PAdcChan09));
                 mf.TRHTempMVLevelText.Text = Convert.ToString(ep.PAdcChan09);
-                mf.SPARE2LevelGraph.Value = progressBarCalc(Convert.ToString(ep.PAdcChan09));
+                mf.SPARE2LevelGraph.Value = progressBarCalc(Convert.ToString(ep.PAdcChan10));
                 mf.TRHHumidityMVText.Text = Convert.ToString(ep.PAdcChan10);
-                mf.SPARE2LevelGraph.Value = progressBarCalc(Convert.ToString(ep.PAdcChan09));
+                mf.SPARE2LevelGraph.Value = progressBarCalc(Convert.ToString(ep.PAdcChan10));
                 mf.TRHHumidityMVText.Text = Convert.ToString(ep.PAdcChan10);
                 mf.SPARE3LevelGraph.Value = progressBarCalc(Convert.ToString(ep.PAdcChan11));
                 mf.CallazaILMVLevelText.Text = Convert.ToString(ep.PAdcChan11);
@@ -593,7 +596,7 @@ namespace QuaviNo
                 else
                     mf.totalBad.Text = Convert.ToString(ep.FailedPacketCount);
 
-                if ((ep.CommRxCount - ep.FailedPacketCount) <= 0)
+                if (((long)ep.CommRxCount - ep.FailedPacketCount) <= 0)
                 {
                     mf.totalGood.Text = "0";
                     mf.TextStatusGood.Text = "0";
@@ -657,7 +660,7 @@ namespace QuaviNo
 
                 accessibleLink.Send(packet);
 
-            if (TNCLink != null)
+            if (TNCLink != null && comPort.IsOpen)
                 if (dAddr > 255)
                     TNCLink.Send(packet);
         }
@@ -715,6 +718,7 @@ namespace QuaviNo
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         private void WriteToLogFile(byte[] buff)
         {
 
@@ -726,9 +730,8 @@ namespace QuaviNo
                     logFilename += "_TNC_data.log";
                 }
 
-                logFile = File.Open(logFilename, FileMode.Append, FileAccess.Write, FileShare.Read);
-                logFile.Write(buff, 0, buff.Length);
-                logFile.Close();
+                using (logFile = File.Open(logFilename, FileMode.Append, FileAccess.Write, FileShare.Read))
+                    logFile.Write(buff, 0, buff.Length);
             }
             catch (Exception e)
             {
@@ -837,6 +840,8 @@ namespace QuaviNo
         {
             //remove any spaces from the string
             msg = msg.Replace(" ", "");
+            if (msg.Length % 2 == 1)
+                throw new FormatException("Hex string has an odd number of digits.");
 
             //create a byte array the length of the
             //divided by 2 (Hex is 2 characters in length)

@@ -281,9 +281,8 @@ namespace QuaviNo
         /// <returns> Converted value in string format for use in plotting. </returns>
         public string BattTempToDec(ushort data)
         {
-            int val = (int)(data & 32767);
-            // Bit 15 marks a negative reading. Since val is already masked to 15 bits, the result
-            // of the decrement and complement below depends on that mask.
+            int val = (short)data;
+            // Bit 15 marks a negative reading in two's complement.
             int isNeg = (int)(data & (32768));
 
             /*
@@ -293,9 +292,9 @@ namespace QuaviNo
             {
                 val--;
                 val = ~val;
-                // In this branch val is negative, and >> on an int is arithmetic, so the sign is
-                // kept through the shift.
-                double temp2 = (val >> 5) * .125;
+                // The decrement and complement give the reading's magnitude; the sign is put back
+                // after the shift.
+                double temp2 = -(val >> 5) * .125;
                 string stringTemp2A = String.Format("{0:F2}", (temp2));
                 return stringTemp2A;
             }
@@ -571,7 +570,7 @@ Result of formula is in mA, /1000 convert to A
 
                 sw.Write("##;##\n");
                 sw.Write("@LiveGraph Temperature Data File from Beacon.\n");
-                sw.Write("BattATemp;BattBTemp;AmpTemp;McuTemp;5VoltRailTEmp;33VoltRailTemp\n");
+                sw.Write("BattATemp;BattBTemp;AmpTemp;McuTemp;33VoltRailTemp;5VoltRailTEmp\n");
                 sw.Close();
             }
             // Every call appends the packet's row.

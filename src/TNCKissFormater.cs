@@ -271,11 +271,10 @@ namespace QuaviNo
         /// <returns> The unformatted array </returns>
         public byte[] Unformat(byte[] data)
         {
-            // The argument is only checked for null. The frame actually decoded is the stored
-            // receive buffer iArray, and a null iArray throws inside trimArray.
+            // The frame passed in is decoded, whether or not it came from the receive buffer.
             if (data == null) return null;
             // array can be assumed to be nonzero because beginning of array != 0xC0
-            data = trimArray(iArray);
+            data = trimArray(data);
             // check return value
             if (data == null) return null;
             // The buffer is cleared only after a valid frame, so bad data stays and later bytes

@@ -13,7 +13,7 @@ namespace ELP
         private TcpListener listener;
         private List<Socket> clients = new List<Socket>();
 
-        public TCPServer(Int16 port)
+        public TCPServer(UInt16 port)
         {
             listener = new TcpListener(IPAddress.Any, port);
             listener.Start();

@@ -142,7 +142,7 @@ namespace QuaviNo.Tests
         }
 
         /// <summary>
-        /// A loopback port that LoadSettings' Int16 can hold.
+        /// A free loopback port.
         /// </summary>
         public static int FreePort()
         {

@@ -27,9 +27,15 @@ namespace QuaviNo.Tests
             int accessPort = Harness.FreePort();
             using (Harness h = new Harness("[Network Access]\r\nport=" + accessPort + "\r\n[Network Log]\r\nport=" + logPort + "\r\n"))
             {
-                Pty tnc = h.OpenTnc();
                 TcpClient log = Harness.Connect(logPort);
                 TcpClient first = Harness.Connect(accessPort);
+                // before the TNC port is open, a packet for it still goes to the log and back
+                byte[] early = Harness.PacketBytes(CommandPacket.ADDR_BEACON, 1, 0, new byte[] { 0x55 });
+                first.GetStream().Write(early, 0, early.Length);
+                Assert.Equal(early, Harness.Read(log, early.Length));
+                Assert.Equal(early, Harness.Read(first, early.Length));
+
+                Pty tnc = h.OpenTnc();
                 byte[] packet = Harness.PacketBytes(CommandPacket.ADDR_BEACON, 1, 0, new byte[] { 0xAA });
                 first.GetStream().Write(packet, 0, packet.Length);
                 Assert.Equal(packet, Harness.Read(log, packet.Length));

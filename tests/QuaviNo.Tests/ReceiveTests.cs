@@ -64,6 +64,8 @@ namespace QuaviNo.Tests
                 Assert.Equal(6, current.Length);
                 Assert.StartsWith("0.00;", current[3]);
                 Assert.StartsWith("2.61;", current[4]);
+                Assert.Equal("BattATemp;BattBTemp;AmpTemp;McuTemp;33VoltRailTemp;5VoltRailTEmp",
+                             File.ReadAllLines("DataLog/logTemperatureData.lgDat")[2]);
                 Assert.Equal(new[] { "12.50;10.00;16.89;0.78;34.63;-31.75",
                                      "13.00;10.00;16.89;16.89;34.63;-31.75",
                                      "14.00;10.00;16.89;16.89;34.63;-31.75" },

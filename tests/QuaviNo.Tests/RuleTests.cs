@@ -19,6 +19,8 @@ namespace QuaviNo.Tests
             kiss.concatToIArray(frame.Skip(4).ToArray());
             Assert.True(kiss.IsReadyToUnformat(kiss.getIArray()));
             Assert.Equal(data, kiss.Unformat(kiss.getIArray()));
+            // a frame that was never appended to the receive buffer
+            Assert.Equal(data, new TNCKissFormater().Unformat(frame));
         }
 
         [Fact]
@@ -98,7 +100,7 @@ namespace QuaviNo.Tests
         public void BatteryTemperatureKeepsItsSign()
         {
             Assert.Equal("12.50", conv.BattTempToDec(0x0C80));
-            Assert.Equal("-12.50", conv.BattTempToDec(0x8C80));
+            Assert.Equal("-12.50", conv.BattTempToDec(0xF380));   // two's complement
         }
 
         [Fact]

@@ -45,6 +45,10 @@ namespace QuaviNo.Tests
                 string expected = "";
                 try { Convert.ToByte("0G", 16); } catch (FormatException e) { expected = e.Message; }
                 h.WaitForMessage(expected);
+
+                h.Form.hexText.Text = "ABC";
+                h.Form.sendButton.PerformClick();
+                h.WaitForMessage("Hex string has an odd number of digits.");
             }
         }
 
