@@ -352,7 +352,7 @@ namespace QuaviNo
 
             switch (sourceAddr)
             {
-                case 8201:
+                case CommandPacket.ADDR_BEACON:
                     if (packet.DataLength < BeaconDataLength || packet.Data.Length < BeaconDataLength)
                     {
                         DisplayData(MessageType.Incoming, (" RECV Short Beacon Packet " + ByteToHex(packet.toByteArray()) + "\n"));
@@ -366,7 +366,7 @@ namespace QuaviNo
                     conv.logTemperatureData(ep);
                     conv.logVoltData(ep);
                     break;
-                case 8204:
+                case CommandPacket.ADDR_PC:
                     byte s_port = packet.SourcePort;
                     if (s_port == 12)
                     {
@@ -382,7 +382,7 @@ namespace QuaviNo
                     else
                         DisplayData(MessageType.Incoming, (" RECV Other Port" + ByteToHex(packet.toByteArray()) + "\n"));
                     break;
-                case 8205:
+                case CommandPacket.ADDR_SYSMESG:
                     s_port = packet.SourcePort;
                     if (s_port == 1)
                     {

@@ -470,7 +470,7 @@ Result of formula is in mA, /1000 convert to A
             }
             else
             {
-                bytes = (data & 4095) + 4096;
+                bytes = (data & 4095) + PAGE_SIZE_BYTES;
             }
             // 0xBFFF would otherwise give 4095 + 4096 = 8191, so it is reported as completely full
             // at 8192.

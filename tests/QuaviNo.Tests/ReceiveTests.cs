@@ -32,7 +32,7 @@ namespace QuaviNo.Tests
             using (Harness h = new Harness())
             {
                 Pty tnc = h.OpenTnc();
-                tnc.Write(Harness.PacketBytes(1, 0x2009, 0, Beacon(0x01020304)));
+                tnc.Write(Harness.PacketBytes(1, CommandPacket.ADDR_BEACON, 0, Beacon(0x01020304)));
                 h.WaitForMessage("RECV Beacon Packet 16909060");
                 Harness.WaitFor(() => h.Form.RssiTextBox.Text == "64");   // the form is refreshed after the message
                 Assert.Equal("32736", h.Form.BatteryVoltageAText.Text);
@@ -46,7 +46,7 @@ namespace QuaviNo.Tests
                 escaped[26] = 0xFF; escaped[27] = 0x9C;
                 escaped[54] = 0xD7;
                 escaped.Insert(55, 0xDF);
-                byte[] packet = Harness.PacketBytes(1, 0x2009, 0, escaped.ToArray());
+                byte[] packet = Harness.PacketBytes(1, CommandPacket.ADDR_BEACON, 0, escaped.ToArray());
                 tnc.Write(packet);
                 h.WaitForMessage("RECV Beacon Packet 16909061");
                 Harness.WaitFor(() => h.Form.RssiTextBox.Text == "255");
@@ -55,7 +55,7 @@ namespace QuaviNo.Tests
                 // an MCU reading below -200 is logged as the previous beacon's value
                 byte[] cold = Beacon(0x01020306);
                 cold[22] = 0x0E; cold[23] = 0; cold[52] = 0;
-                tnc.Write(Harness.PacketBytes(1, 0x2009, 0, cold));
+                tnc.Write(Harness.PacketBytes(1, CommandPacket.ADDR_BEACON, 0, cold));
                 h.WaitForMessage("RECV Beacon Packet 16909062");
 
                 // a header, then one row a beacon with that beacon's values (volts are logged last)
@@ -99,7 +99,7 @@ namespace QuaviNo.Tests
             using (Harness h = new Harness())
             {
                 Pty tnc = h.OpenTnc();
-                tnc.Write(Harness.PacketBytes(1, 0x2009, 0, new byte[10]));
+                tnc.Write(Harness.PacketBytes(1, CommandPacket.ADDR_BEACON, 0, new byte[10]));
                 h.WaitForMessage("RECV Short Beacon Packet");
                 tnc.Write(Harness.PacketBytes(1, CommandPacket.ADDR_PC, 3, new byte[128]));
                 h.WaitForMessage("RECV Other Port");
