@@ -466,33 +466,33 @@ namespace QuaviNo
             ep.battB_VOLT = (UInt16)(p.Data[34] << 8 | p.Data[35]);
             ep.battB_CURR = (Int16)(p.Data[36] << 8 | p.Data[37]);
 
-            ep.PAdcChan00 = (byte)(p.Data[38]);
-            ep.PAdcChan01 = (byte)(p.Data[39]);
-            ep.PAdcChan02 = (byte)(p.Data[40]);
-            ep.PAdcChan03 = (byte)(p.Data[41]);
-            ep.PAdcChan04 = (byte)(p.Data[42]);
-            ep.PAdcChan05 = (byte)(p.Data[43]);
-            ep.PAdcChan06 = (byte)(p.Data[44]);
-            ep.PAdcChan07 = (byte)(p.Data[45]);
+            ep.PAdcChan00 = p.Data[38];
+            ep.PAdcChan01 = p.Data[39];
+            ep.PAdcChan02 = p.Data[40];
+            ep.PAdcChan03 = p.Data[41];
+            ep.PAdcChan04 = p.Data[42];
+            ep.PAdcChan05 = p.Data[43];
+            ep.PAdcChan06 = p.Data[44];
+            ep.PAdcChan07 = p.Data[45];
             ep.PAdcChan08 = (UInt16)(p.Data[46] << 8 | p.Data[47]);
             ep.PAdcChan09 = (UInt16)(p.Data[48] << 8 | p.Data[49]);
-            ep.PAdcChan10 = (byte)(p.Data[50]);
-            ep.PAdcChan11 = (byte)(p.Data[51]);
-            ep.McuTemp = (byte)(p.Data[52]);
-            ep.AmpTemp = (byte)(p.Data[53]);
-            ep.Rssi = (byte)(p.Data[54]);
+            ep.PAdcChan10 = p.Data[50];
+            ep.PAdcChan11 = p.Data[51];
+            ep.McuTemp = p.Data[52];
+            ep.AmpTemp = p.Data[53];
+            ep.Rssi = p.Data[54];
             ep.FsPtr = (UInt16)(p.Data[55] << 8 | p.Data[56]);
             ep.FailedPacketCount = (UInt16)(p.Data[57] << 8 | p.Data[58]);
             ep.CommRxCount = (UInt32)(p.Data[59] << 24 | p.Data[60] << 16 | p.Data[61] << 8 | p.Data[62]);
-            ep.SubsystemStat = (byte)(p.Data[63]);
+            ep.SubsystemStat = p.Data[63];
             ep.HVPSVoltage = (UInt16)(p.Data[64] << 8 | p.Data[65]);
 
-            ep.RealTimeYear = (byte)(p.Data[66]);
-            ep.RealTimeMonth = (byte)(p.Data[67]);
-            ep.RealTimeDay = (byte)(p.Data[68]);
-            ep.RealTimeHour = (byte)(p.Data[69]);
-            ep.RealTimeMin = (byte)(p.Data[70]);
-            ep.RealTimeSec = (byte)(p.Data[71]);
+            ep.RealTimeYear = p.Data[66];
+            ep.RealTimeMonth = p.Data[67];
+            ep.RealTimeDay = p.Data[68];
+            ep.RealTimeHour = p.Data[69];
+            ep.RealTimeMin = p.Data[70];
+            ep.RealTimeSec = p.Data[71];
 
             int i = 0;
             int p2 = 0;
@@ -851,7 +851,7 @@ namespace QuaviNo
             for (int i = 0; i < msg.Length; i += 2)
                 //convert each set of 2 characters to a byte
                 //and add to the array
-                comBuffer[i / 2] = (byte)Convert.ToByte(msg.Substring(i, 2), 16);
+                comBuffer[i / 2] = Convert.ToByte(msg.Substring(i, 2), 16);
 
             //return the array
             return comBuffer;

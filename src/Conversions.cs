@@ -208,9 +208,9 @@ namespace QuaviNo
 
         public string Rail3_3VoltHexToDec(ushort data)
         {
-            // The cast to double comes before the division, so small samples keep their fraction.
+            // 3.3 * data is a double before the division, so small samples keep their fraction.
             // Example: 620 gives 1.998 * 1.67, about 3.34.
-            double volt3_3 = ((3.3 * ((double)data) / 1024.00) * 1.67);
+            double volt3_3 = ((3.3 * data / 1024.00) * 1.67);
             String volt3_3a = String.Format("{0:F2}", (volt3_3));
             return (volt3_3a);
         }
@@ -227,7 +227,7 @@ namespace QuaviNo
         {
             // Example: 620 gives 1.998 * 2.5, about 5.00. A ushort above 1023 produces a value
             // above full scale.
-            double volt5 = ((3.3 * ((double)data) / 1024.00) * 2.5);
+            double volt5 = ((3.3 * data / 1024.00) * 2.5);
             String volt5a = String.Format("{0:F2}", (volt5));
             return (volt5a);
         }
@@ -243,7 +243,7 @@ namespace QuaviNo
         {
             // Example: 255 gives 0.822 V / 0.00267 - 273.15, about 34.64. A sample of 0 gives
             // -273.15.
-            double avTemp = ((3.3 * ((double)data) / 1024.00) / (2.67 * Math.Pow(10, -3)) - 273.15);
+            double avTemp = ((3.3 * data / 1024.00) / (2.67 * Math.Pow(10, -3)) - 273.15);
             String avTempa = String.Format("{0:F2}", (avTemp));
 
             return (avTempa);
@@ -259,7 +259,7 @@ namespace QuaviNo
         {
             // Masking with 32767 keeps val between 0 and 32767, so the negative branch below can
             // never run.
-            int val = (int)(data & 32767);
+            int val = data & 32767;
             if (val < 0)
             {
                 val--;
@@ -283,7 +283,7 @@ namespace QuaviNo
         {
             int val = (short)data;
             // Bit 15 marks a negative reading in two's complement.
-            int isNeg = (int)(data & (32768));
+            int isNeg = data & 32768;
 
             /*
              * Trying to perform the same operations as the battery test and GaugeFlightUnitToolStripMenuItem_Click
@@ -448,7 +448,7 @@ Result of formula is in mA, /1000 convert to A
         {
             // Each ADC step is read as 3.3 / 1024 * 1000 units before 273.15 is subtracted.
             // Example: 85 gives about 0.77.
-            double result = (3.3 * ((double)data) / 1024.00 * 1000.0 - 273.15);
+            double result = (3.3 * data / 1024.00 * 1000.0 - 273.15);
             string temperature = String.Format("{0:F2}", (result));
             return (temperature);
         }
