@@ -151,7 +151,6 @@ namespace QuaviNo
 
         public CommunicationManager(MainForm frm, string baud, string par, string sBits, string dBits, string name, RichTextBox rtb, bool tnc)
         {
-            mf = new MainForm();
             mf = frm;
             _baudRate = baud;
             _parity = par;
@@ -178,7 +177,6 @@ namespace QuaviNo
 
         public CommunicationManager(MainForm frm, bool tnc)
         {
-            mf = new MainForm();
             mf = frm;
             _baudRate = string.Empty;
             _parity = string.Empty;
@@ -275,7 +273,7 @@ namespace QuaviNo
         private void parsePacket(ELP.Packet packet)
         {
             UInt16 dataLength = packet.DataLength;
-            byte[] data = new byte[dataLength];
+            byte[] data;
             UInt16 pack_length = 0;
             UInt16 f = 0;
             UInt16 i = 0;
@@ -347,8 +345,8 @@ namespace QuaviNo
             RxBytes = RxBytes + pack_length;
             LstPktRcvCnt = 0;
             pack_length = 0;
-            EngineeringPacket ep = new EngineeringPacket();
-            PCPacket ep_pc = new PCPacket();
+            EngineeringPacket ep;
+            PCPacket ep_pc;
 
             switch (sourceAddr)
             {
@@ -668,11 +666,8 @@ namespace QuaviNo
         private void TNCLink_RawPacketEvent(Object sender, ELP.RawPacketArgs e)
         {
             ELP.Packet p;
-            EngineeringPacket ep = new EngineeringPacket();
-            UInt16 SourceAddr;
 
             p = e.packet;
-            SourceAddr = p.SourceAddress;
 
             packetCnt++;
 
@@ -816,7 +811,6 @@ namespace QuaviNo
                 byte[] kissed = Kiss.Format(packet.toByteArray());
                 LogData(packet);
 
-                string tmp = Kiss.ByteArrayToString(kissed);
                 comPort.Write(Kiss.ByteArrayToString(kissed));
 
             }

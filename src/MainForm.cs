@@ -122,8 +122,6 @@ namespace QuaviNo
 
         private void MainForm_Load(object sender, EventArgs e)
         {
-            // CommunicationManager's constructor makes a MainForm itself, so the manager is made
-            // here and not in the constructor.
             manager = new CommunicationManager(this, tnc);
             manager.DisplayWindow = messages;
             manager.SetPortNameValues(portName);
