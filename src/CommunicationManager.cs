@@ -21,7 +21,7 @@ namespace QuaviNo
             Warning,
             Error
         }
-        public static int i = 0;
+        public static int RamPatternIndex = 0;
         public static uint sysTimeSec = 0;
         public static int TxBytes = 0;
         public static int RxBytes = 0;
@@ -416,27 +416,27 @@ namespace QuaviNo
         public void refreshRAMTest(PCPacket ep_pc)
         {
             int j = 0;
-            RamCallazaPattern[i] = (byte)(ep_pc.TimeStamp >> 24); i++;
-            RamCallazaPattern[i] = (byte)(ep_pc.TimeStamp >> 16); i++;
-            RamCallazaPattern[i] = (byte)(ep_pc.TimeStamp >> 8); i++;
-            RamCallazaPattern[i] = (byte)(ep_pc.TimeStamp); i++;
-            RamCallazaPattern[i] = (byte)(ep_pc.DataSize >> 8); i++;
-            RamCallazaPattern[i] = (byte)(ep_pc.DataSize); i++;
-            RamCallazaPattern[i] = (byte)(ep_pc.CRC >> 8); i++;
-            RamCallazaPattern[i] = (byte)(ep_pc.CRC); i++;
-            RamCallazaPattern[i] = (byte)(ep_pc.PacketNumber >> 8); i++;
-            RamCallazaPattern[i] = (byte)(ep_pc.PacketNumber); i++;
+            RamCallazaPattern[RamPatternIndex] = (byte)(ep_pc.TimeStamp >> 24); RamPatternIndex++;
+            RamCallazaPattern[RamPatternIndex] = (byte)(ep_pc.TimeStamp >> 16); RamPatternIndex++;
+            RamCallazaPattern[RamPatternIndex] = (byte)(ep_pc.TimeStamp >> 8); RamPatternIndex++;
+            RamCallazaPattern[RamPatternIndex] = (byte)(ep_pc.TimeStamp); RamPatternIndex++;
+            RamCallazaPattern[RamPatternIndex] = (byte)(ep_pc.DataSize >> 8); RamPatternIndex++;
+            RamCallazaPattern[RamPatternIndex] = (byte)(ep_pc.DataSize); RamPatternIndex++;
+            RamCallazaPattern[RamPatternIndex] = (byte)(ep_pc.CRC >> 8); RamPatternIndex++;
+            RamCallazaPattern[RamPatternIndex] = (byte)(ep_pc.CRC); RamPatternIndex++;
+            RamCallazaPattern[RamPatternIndex] = (byte)(ep_pc.PacketNumber >> 8); RamPatternIndex++;
+            RamCallazaPattern[RamPatternIndex] = (byte)(ep_pc.PacketNumber); RamPatternIndex++;
 
             j = 0;
             while (j < 59)
             {
-                RamCallazaPattern[i] = (byte)(ep_pc.PCScienceData[j] >> 8); i++;
-                RamCallazaPattern[i] = (byte)(ep_pc.PCScienceData[j]); i++;
+                RamCallazaPattern[RamPatternIndex] = (byte)(ep_pc.PCScienceData[j] >> 8); RamPatternIndex++;
+                RamCallazaPattern[RamPatternIndex] = (byte)(ep_pc.PCScienceData[j]); RamPatternIndex++;
                 j++;
             }
 
-            if (i == 8192)
-                i = 0;
+            if (RamPatternIndex == 8192)
+                RamPatternIndex = 0;
         }
 
 

@@ -121,8 +121,8 @@ namespace QuaviNo
 
         public string FSPointerToRAMFree(ushort data)
         {
-            string ramFull = String.Format("{0:F2}", (data));
-            return ramFull;
+            string ramFree = String.Format("{0:F2}", (data));
+            return ramFree;
         }
         /// <summary>
         /// This function takes the number of empty packets of the File System

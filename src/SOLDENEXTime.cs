@@ -103,7 +103,7 @@ namespace QuaviNo
         /// </summary>
         public static DateTime GetDateTimeFromSOLDENEXTime(String soldenexTime)
         {
-            int Year, Doy, Month, Hr, Min, Sec, Msec;
+            int Year, Doy, Day, Hr, Min, Sec, Msec;
             int CalcMonth =1;
 
             // Convert.ToUInt16 throws on non-digit characters, so every present field must be
@@ -157,10 +157,10 @@ namespace QuaviNo
 
             // After subtracting whole months, day 60 in a leap year leaves 29 with i at 1, giving
             // 29 February.
-            Month = Doy; // Doy is decremented so is actually day of month now
+            Day = Doy; // Doy is decremented so is actually day of month now
             CalcMonth = i + 1;
 
-            return new DateTime(Year, CalcMonth, Month, Hr, Min, Sec, Msec);
+            return new DateTime(Year, CalcMonth, Day, Hr, Min, Sec, Msec);
         }
     }
 }

@@ -83,7 +83,7 @@ namespace QuaviNo.Tests
             {
                 Pty tnc = h.OpenTnc();
                 byte[] data = Enumerable.Range(0, 128).Select(k => (byte)(k * 7 + 3)).ToArray();
-                int start = CommunicationManager.i;
+                int start = CommunicationManager.RamPatternIndex;
                 tnc.Write(Harness.PacketBytes(1, CommandPacket.ADDR_PC, 12, data));
                 h.WaitForMessage("RECV PC Test Packet");
                 Assert.Equal(data, h.Manager.RAME1pPattern.Skip(start).Take(128));
